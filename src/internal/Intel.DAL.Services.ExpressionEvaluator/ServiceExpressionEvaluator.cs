@@ -8,7 +8,7 @@ using Intel.DAL.Services.TargetTopology;
 namespace Intel.DAL.Services.ExpressionEvaluator
 {
     /// <summary>
-    /// Evaluates the expression language of ../shared/expression-language.md by recursive descent,
+    /// Evaluates an expression of numbers, registers, symbols and C operators by recursive descent,
     /// reading registers, memory and symbols through the readers that the caller hands in.
     /// </summary>
     public class ServiceExpressionEvaluator : IServiceExpressionEvaluator
@@ -193,7 +193,7 @@ namespace Intel.DAL.Services.ExpressionEvaluator
             switch (type.type)
             {
                 case SymbolTypes.Float:
-                    return new ExpressionEvaluatorResult((Double)BitConverter.UInt32BitsToSingle((UInt32)bits));
+                    return new ExpressionEvaluatorResult(BitConverter.UInt32BitsToSingle((UInt32)bits));
                 case SymbolTypes.Double:
                     return new ExpressionEvaluatorResult(BitConverter.UInt64BitsToDouble(bits));
                 case SymbolTypes.Char:
@@ -221,7 +221,7 @@ namespace Intel.DAL.Services.ExpressionEvaluator
             return _FromObject((pointer.value as SymbolValue)?.value).AddressResult;
         }
 
-        // Rule V: a value from a reader or a symbol
+        // A value from a reader or a symbol
         private static ExpressionEvaluatorResult _FromObject(object value)
         {
             switch (value)
@@ -238,7 +238,7 @@ namespace Intel.DAL.Services.ExpressionEvaluator
             throw new EvaluatorConversionErrorException(@"Not a value: " + (value ?? @"null"));
         }
 
-        // Rule A: a symbol's address
+        // A symbol's address
         private static ExpressionEvaluatorResult _FromAddress(SymbolAddress address)
         {
             if (!address.IsValid())
