@@ -123,10 +123,10 @@ namespace Intel.DAL.Services.ExpressionEvaluator
                 switch (_resultType)
                 {
                     case EvaluateResultType.Number:
-                        return (Double) _unsignedIntegralResult;
+                        return _unsignedIntegralResult;
 
                     case EvaluateResultType.SignedIntegralNumber:
-                        return (Double)_signedIntegralResult;
+                        return _signedIntegralResult;
 
                     case EvaluateResultType.Float:
                         return _floatResult;
@@ -188,13 +188,11 @@ namespace Intel.DAL.Services.ExpressionEvaluator
         {
             string result;
             
-            double return_val = _floatResult;
-            
             // Convert the 8 bytes into a 64 bit int to use for the binary rep
-            byte[] bytes = BitConverter.GetBytes(return_val);
-            UInt64 bin_return_val = BitConverter.ToUInt64(bytes, 0);
+            byte[] bytes = BitConverter.GetBytes(_floatResult);
+            UInt64 bits = BitConverter.ToUInt64(bytes, 0);
 
-            result = String.Format("{0:G}  ", return_val);
+            result = String.Format("{0:G}  ", _floatResult);
             if (result.IndexOf(".") < 0)
             {
                 result = result.Trim();
@@ -206,7 +204,7 @@ namespace Intel.DAL.Services.ExpressionEvaluator
                 result += String.Format("{0:x2} ", b);
             }
 
-            result += String.Format(" 0b{0}", _ToBinary(bin_return_val));
+            result += String.Format(" 0b{0}", _ToBinary(bits));
 
             return result;
         }

@@ -241,7 +241,7 @@ namespace Intel.DAL.Services.ExpressionEvaluator
         public Symbol(String name, String type, SymbolValue value)
         {
             this.name = name;
-            this.value = (object) value;
+            this.value = value;
             this.address = default(SymbolAddress);
             this.lineNumber = -1;
 
@@ -252,7 +252,7 @@ namespace Intel.DAL.Services.ExpressionEvaluator
         public Symbol(String name, String type, SymbolArrayDimension arrayDimension)
         {
             this.name = name;
-            this.value = (object)arrayDimension;
+            this.value = arrayDimension;
             this.address = default(SymbolAddress);
             this.lineNumber = -1;
 
@@ -262,7 +262,7 @@ namespace Intel.DAL.Services.ExpressionEvaluator
         public Symbol(String name, String type, SymbolValue value, SymbolAddress address, Int64 lineNumber)
         {
             this.name = name;
-            this.value = (object) value;
+            this.value = value;
             this.address = address;
             this.lineNumber = lineNumber;
 
@@ -273,7 +273,7 @@ namespace Intel.DAL.Services.ExpressionEvaluator
         public Symbol(String name, String type, SymbolArrayDimension arrayDimension, SymbolAddress address, Int64 lineNumber)
         {
             this.name = name;
-            this.value = (object) arrayDimension;
+            this.value = arrayDimension;
             this.address = address;
             this.lineNumber = lineNumber;
 
